@@ -1,0 +1,57 @@
+using System;
+using System.Windows.Forms;
+
+namespace RetroKelvin
+{
+    static class Program
+    {
+        [STAThread]
+        static void Main()
+        {
+            // Load embedded assemblies at runtime
+            AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(ResolveEmbedded);
+
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+
+            // Any exception thrown while building or running the form ends up in this message box
+            // instead of an unhandled crash dialog.
+            try
+            {
+                Application.Run(new MainForm());
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("The monitor could not start:\n\n" + ex.Message, "RetroKelvin", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        /// <summary>
+        /// Returning null tells the runtime this handler has no match, so normal probing continues
+        /// and the load fails as usual.
+        /// </summary>
+        static System.Reflection.Assembly ResolveEmbedded(object sender, ResolveEventArgs args)
+        {
+            string name = new System.Reflection.AssemblyName(args.Name).Name;
+            // Only the simple name is used, so any version or culture request maps to the same
+            // embedded dll.
+            string resourceName = "RetroKelvin.Embedded." + name + ".dll";
+            System.Reflection.Assembly me = System.Reflection.Assembly.GetExecutingAssembly();
+            using (System.IO.Stream stream = me.GetManifestResourceStream(resourceName))
+            {
+                if (stream == null) return null;
+                byte[] data = new byte[stream.Length];
+                int offset = 0;
+                // Stream.Read may return fewer bytes than asked; loop until the buffer is full or
+                // the stream ends early.
+                while (offset < data.Length)
+                {
+                    int read = stream.Read(data, offset, data.Length - offset);
+                    if (read <= 0) break;
+                    offset += read;
+                }
+                return System.Reflection.Assembly.Load(data);
+            }
+        }
+    }
+}
