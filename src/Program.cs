@@ -18,12 +18,22 @@ namespace RetroKelvin
             // instead of an unhandled crash dialog.
             try
             {
-                Application.Run(new MainForm());
+                Run();
             }
             catch (Exception ex)
             {
                 MessageBox.Show("The monitor could not start:\n\n" + ex.Message, "RetroKelvin", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
+        }
+
+        /// <summary>
+        /// Mono loads MainForm's field types, the embedded library's among them, when it compiles
+        /// the method that creates the form, so that method must be compiled after the resolver is set.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static void Run()
+        {
+            Application.Run(new MainForm());
         }
 
         /// <summary>
