@@ -5,6 +5,10 @@ namespace RetroKelvin
 {
     static class Program
     {
+        // A library loaded from bytes is not found by later binds, so each one is kept here and
+        // handed back instead of loading a second copy with its own types.
+        static readonly System.Collections.Generic.Dictionary<string, System.Reflection.Assembly> _embedded = new System.Collections.Generic.Dictionary<string, System.Reflection.Assembly>();
+
         [STAThread]
         static void Main()
         {
@@ -43,6 +47,8 @@ namespace RetroKelvin
         static System.Reflection.Assembly ResolveEmbedded(object sender, ResolveEventArgs args)
         {
             string name = new System.Reflection.AssemblyName(args.Name).Name;
+            System.Reflection.Assembly loaded;
+            if (_embedded.TryGetValue(name, out loaded)) return loaded;
             // Only the simple name is used, so any version or culture request maps to the same
             // embedded dll.
             string resourceName = "RetroKelvin.Embedded." + name + ".dll";
@@ -60,7 +66,9 @@ namespace RetroKelvin
                     if (read <= 0) break;
                     offset += read;
                 }
-                return System.Reflection.Assembly.Load(data);
+                loaded = System.Reflection.Assembly.Load(data);
+                _embedded[name] = loaded;
+                return loaded;
             }
         }
     }
