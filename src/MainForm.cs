@@ -531,12 +531,12 @@ namespace RetroKelvin
                 {
                     // Reports the fastest module; ConfiguredClockSpeed may not exist on older
                     // systems, so reading it is guarded and Speed is the fallback.
-                    foreach (System.Management.ManagementBaseObject sticker in q.Get())
+                    foreach (System.Management.ManagementBaseObject module in q.Get())
                     {
                         uint speed = 0;
                         object configured = null;
-                        try { configured = sticker["ConfiguredClockSpeed"]; } catch { }
-                        object fallback = sticker["Speed"];
+                        try { configured = module["ConfiguredClockSpeed"]; } catch { }
+                        object fallback = module["Speed"];
                         if (configured != null) speed = Convert.ToUInt32(configured);
                         if (speed == 0 && fallback != null) speed = Convert.ToUInt32(fallback);
                         if (speed > best) best = speed;
