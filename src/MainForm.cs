@@ -356,8 +356,7 @@ namespace RetroKelvin
                 // the highest RAM temperature, if any.
                 SetCard(_ram, Pct(pct), _ramSpeed == "" ? "—" : _ramSpeed, "—", pct);
 
-                float? t = MaxOf(ram, SensorType.Temperature);
-                _ram.TempValue.Text = Deg(t);
+                _ram.TempValue.Text = Deg(MaxOf(ram, SensorType.Temperature));
             }
 
             _tempsLabel.Text = BuildTempList();
@@ -378,8 +377,7 @@ namespace RetroKelvin
                 if (p < 0f) p = 0f;
                 if (p > 100f) p = 100f;
                 // Truncates toward zero: a 408 px track at 50.9 % gives 207 px.
-                int w = (int)(c.BarTrack.Width * (p / 100f));
-                c.BarFill.Width = w;
+                c.BarFill.Width = (int)(c.BarTrack.Width * (p / 100f));
             }
         }
 
